@@ -1,0 +1,9 @@
+// ReSharper disable once CheckNamespace
+namespace JetBrains.dotMemoryUnit
+{
+  public enum Origin
+  {
+    OldSnapshot,
+    NewSnapshot
+  }
+}

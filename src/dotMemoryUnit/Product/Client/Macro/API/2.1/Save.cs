@@ -1,0 +1,12 @@
+// ReSharper disable once CheckNamespace
+
+namespace JetBrains.dotMemoryUnit
+{
+  public enum SavingStrategy
+  {
+    NotSet,
+    OnCheckFail,
+    OnAnyFail,
+    Never
+  }
+}
