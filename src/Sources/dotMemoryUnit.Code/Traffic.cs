@@ -9,7 +9,7 @@ namespace JetBrains.dotMemoryUnit
   {
     private readonly Query[] myExpressions;
 
-    internal TrafficQuery(Query[] expressions)
+    internal TrafficQuery(params Query[] expressions)
     {
       myExpressions = expressions;
     }

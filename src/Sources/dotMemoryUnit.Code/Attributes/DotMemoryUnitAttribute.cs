@@ -35,7 +35,7 @@ namespace JetBrains.dotMemoryUnit
     {
       get
       {
-        return mySavingStrategy != SavingStrategy.Unknown
+        return mySavingStrategy != SavingStrategy.NotSet
                || myWorkspaceNumberLimit != LimitNotSet
                || myDiskSpaceLimit != LimitNotSet
                || myDirectory != null
@@ -59,7 +59,7 @@ namespace JetBrains.dotMemoryUnit
       get { return mySavingStrategy; }
       set
       {
-        if (value == SavingStrategy.Unknown)
+        if (value == SavingStrategy.NotSet)
         {
           throw new ArgumentOutOfRangeException("value", Resources.DotMemoryUnitAttribute_SavingStrategy_NotSet);
         }

@@ -4,7 +4,7 @@ namespace JetBrains.dotMemoryUnit.Util
 {
     internal static class Array
   {
-    public static T[] Concat<T>(T[] head, T tail)
+    public static T[] Concat<T>(this T[] head, T tail)
     {
       var headLength = (head == null) ? 0 : head.Length;
       var result = new T[headLength + 1];
@@ -32,7 +32,7 @@ namespace JetBrains.dotMemoryUnit.Util
       return result;
     }
 
-    public static T[] Concat<T>(T[] head, params T[] tail)
+    public static T[] Concat<T>(this T[] head, params T[] tail)
     {
       if (tail == null)
       {

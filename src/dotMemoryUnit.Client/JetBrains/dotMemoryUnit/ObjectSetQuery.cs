@@ -9,7 +9,7 @@ namespace JetBrains.dotMemoryUnit {
   public struct ObjectSetQuery {
     private readonly Query[] myExpressions;
 
-    internal ObjectSetQuery(Query[] expressions) {
+    internal ObjectSetQuery(params Query[] expressions) {
       myExpressions = expressions;
     }
 
