@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Runtime.Remoting;
 using JetBrains.dotMemoryUnit.Properties;
 
 namespace JetBrains.dotMemoryUnit.Client {
@@ -61,6 +62,7 @@ namespace JetBrains.dotMemoryUnit.Client {
     }
 
     private static IEnumerable<Type> LoadableTypes(Assembly assembly) {
+      if (assembly == null) return new Type[0];
       try {
         return assembly.GetTypes();
       } catch (ReflectionTypeLoadException exception) {
@@ -98,6 +100,8 @@ namespace JetBrains.dotMemoryUnit.Client {
 
     private void WalkInto(object value, ObjectRecord record) {
       if (value is MemberInfo || value is Assembly || value is Module || value is string) return;
+      // a proxy to another domain: its fields are read by remoting, not from this heap
+      if (RemotingServices.IsTransparentProxy(value)) return;
 
       var handler = value as Delegate;
       if (handler != null) {

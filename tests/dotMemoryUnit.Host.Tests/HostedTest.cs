@@ -40,8 +40,8 @@ namespace JetBrains.dotMemoryUnit.Host.Tests {
     }
 
     protected static void RunTest(MethodBase testMethod, Action body) {
-      DotMemoryUnitController.TestStart(testMethod);
       try {
+        DotMemoryUnitController.TestStart(testMethod);
         body();
       } catch (Exception) {
         DotMemoryUnitController.TestFailed(false);

@@ -139,12 +139,14 @@ namespace JetBrains.dotMemoryUnit.Host.Tests {
     }
 
     [Fact]
+    [DotMemoryUnit(CollectAllocations = true)]
     public void LowLevelApiTakesSnapshotsAndSavesThem() {
       var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
       RunTest(MethodBase.GetCurrentMethod(), () => {
         Assert.True(dotMemoryApi.IsEnabled);
-        dotMemoryApi.CollectAllocations = true;
         Assert.True(dotMemoryApi.CollectAllocations);
+        dotMemoryApi.CollectAllocations = false;
+        Assert.False(dotMemoryApi.CollectAllocations);
         AddItems(1);
         Assert.Equal(1, dotMemoryApi.GetSnapshot().GetObjects(where => where.Type.Is<Item>()).ObjectsCount);
         dotMemoryApi.SaveCollectedData(folder);
