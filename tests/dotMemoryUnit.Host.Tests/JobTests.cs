@@ -44,6 +44,7 @@ namespace JetBrains.dotMemoryUnit.Host.Tests {
         var checkPoint = dotMemory.Check();
         Heap.Roots.Remove(items[0]);
         AddItems(2);
+        Heap.Roots.Add(new object());
         dotMemory.Check(memory => {
           var traffic = memory.GetTrafficFrom(checkPoint).Where(where => where.Type.Is<Item>());
           Assert.Equal(2, traffic.AllocatedMemory.ObjectsCount);
