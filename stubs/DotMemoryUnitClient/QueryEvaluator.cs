@@ -145,7 +145,6 @@ namespace JetBrains.dotMemoryUnit.Client {
 
     private static bool Test(QueryExpression expression, ObjectRecord record, HeapSnapshot graph) {
       var type = record.Type;
-      var interfaces = type.GetInterfaces();
       switch (expression.ExpressionType) {
         case ExpressionType.Type:
           return Names(expression).Contains(TypeName(type));
@@ -154,11 +153,11 @@ namespace JetBrains.dotMemoryUnit.Client {
         case ExpressionType.TypeLike:
           return IsLike(expression, TypeName(type).Replace(" ", string.Empty));
         case ExpressionType.Interface:
-          return interfaces.Any(face => Names(expression).Contains(TypeName(face)));
+          return type.GetInterfaces().Any(face => Names(expression).Contains(TypeName(face)));
         case ExpressionType.OpenGenericInterface:
-          return interfaces.Any(face => face.IsGenericType && Names(expression).Contains(TypeName(face.GetGenericTypeDefinition())));
+          return type.GetInterfaces().Any(face => face.IsGenericType && Names(expression).Contains(TypeName(face.GetGenericTypeDefinition())));
         case ExpressionType.InterfaceLike:
-          return interfaces.Any(face => IsLike(expression, TypeName(face).Replace(" ", string.Empty)));
+          return type.GetInterfaces().Any(face => IsLike(expression, TypeName(face).Replace(" ", string.Empty)));
         case ExpressionType.Namespace:
           return IsLike(expression, type.Namespace ?? string.Empty);
         case ExpressionType.Assembly:
