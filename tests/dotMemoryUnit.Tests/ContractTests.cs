@@ -15,6 +15,8 @@ namespace JetBrains.dotMemoryUnit.Tests {
         Environment.SetEnvironmentVariable(ProxyFactoryVariable, typeof(ContractTests).FullName);
         Assert.Equal(Resources.InProcessServer_InvalidFormat,
                      Assert.Throws<ApplicationException>(() => Contract.CreateDotMemoryUnitClient()).Message);
+        Assert.Contains(Resources.InProcessServer_InvalidFormat,
+                        Assert.Throws<DotMemoryUnitException>(() => CheckInANewDomain()).Message);
 
         Contract.SetDotMemoryUnitFrameworkProxyType(typeof(ContractTests));
         Assert.Equal(Resources.InProcessServer_InvalidFactoryMethod,
@@ -26,6 +28,20 @@ namespace JetBrains.dotMemoryUnit.Tests {
         Contract.RemoveDotMemoryUnitFrameworkProxyType();
       }
       Assert.Null(Contract.CreateDotMemoryUnitClient());
+    }
+
+    // The framework links to its host once per AppDomain: a new one reads the setting afresh.
+    private static void CheckInANewDomain() {
+      var domain = AppDomain.CreateDomain("Check", null, AppDomain.CurrentDomain.SetupInformation);
+      try {
+        domain.DoCallBack(Check);
+      } finally {
+        AppDomain.Unload(domain);
+      }
+    }
+
+    private static void Check() {
+      dotMemory.Check();
     }
 
     private static class Factory {

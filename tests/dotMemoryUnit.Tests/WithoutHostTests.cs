@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using JetBrains.dotMemoryUnit;
+using JetBrains.dotMemoryUnit.Controller;
 using JetBrains.dotMemoryUnit.Properties;
 using Xunit;
 
@@ -34,6 +35,11 @@ namespace JetBrains.dotMemoryUnit.Tests {
     public void CheckWithoutHostFails() {
       AssertNotRunUnderDotMemoryUnit(() => dotMemory.Check());
       AssertNotRunUnderDotMemoryUnit(() => dotMemory.Check(memory => { }));
+    }
+
+    [Fact]
+    public void TestControllerWithoutHostFails() {
+      AssertNotRunUnderDotMemoryUnit(() => TestController.TestStart());
     }
 
     [Fact]

@@ -116,6 +116,7 @@ namespace JetBrains.dotMemoryUnit.Client
         // Exception was thrown in ctor
         if (InitializationIsFailedException != null)
           throw InitializationIsFailedException;
+        AssertWithSupport();
         return ourInstance;
       }
     }
@@ -227,6 +228,8 @@ namespace JetBrains.dotMemoryUnit.Client
     {
       if (NotUnderDmuException != null)
         throw NotUnderDmuException;
+      if (InitializationIsFailedException != null)
+        throw InitializationIsFailedException;
     }
 
     private static void AssertSingleThread()
