@@ -130,6 +130,14 @@ namespace JetBrains.dotMemoryUnit.Host.Tests {
     }
 
     [Fact]
+    [AssertTraffic(AllocatedObjectsCount = 1, Types = new[] { typeof(Item) })]
+    public void ControllerGivenNoMethodMarksTheCallingTest() {
+      DotMemoryUnitController.TestStart();
+      AddItems(2);
+      Assert.Throws<AssertTrafficException>(() => DotMemoryUnitController.TestEnd());
+    }
+
+    [Fact]
     public void TestControllerMarksTheCallingTest() {
       TestController.TestStart();
       try {

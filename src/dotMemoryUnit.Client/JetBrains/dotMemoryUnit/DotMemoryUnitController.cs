@@ -7,7 +7,7 @@ namespace JetBrains.dotMemoryUnit {
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static void TestStart(MethodBase testMethod = null) {
       if (DotMemoryUnitProxy.IsEnabledSilent)
-        DotMemoryUnitProxy.Instance.TestStart(testMethod);
+        DotMemoryUnitProxy.Instance.TestStart(testMethod ?? Controller.TestController.GetTestMethod());
     }
 
     public static void TestFailed(bool onMemoryAssert = true) {
