@@ -19,13 +19,14 @@ namespace JetBrains.dotMemoryUnit.Host.Tests {
       RunTest(MethodBase.GetCurrentMethod(), () => {
         AddItems(2);
         Heap.Roots.Add(new List<Item>());
-        Heap.Roots.Add(new Dictionary<string, Item[,]>());
+        Heap.Roots.Add(new Dictionary<string, Item[,]>().Keys);
         dotMemory.Check(memory => {
           Func<Func<ObjectProperty, Client.Interface.Query>, int> count = query => memory.GetObjects(query).ObjectsCount;
           Assert.Equal(2, count(where => where.Interface == typeof(IItem)));
           Assert.Equal(2, count(where => where.Type.Like("JetBrains.*.Item") & where.Type != typeof(List<Item>)));
           Assert.Equal(2, count(where => where.Type.Is(typeof(List<>))));
           Assert.Equal(1, count(where => where.Type.Like("System.Collections.Generic.Dictionary<System.String, *.Item[,]>")));
+          Assert.Equal(1, count(where => where.Type.Is(typeof(Dictionary<string, Item[,]>.KeyCollection))));
           Assert.Equal(1, count(where => where.Interface.Is(typeof(IDictionary<,>))));
           Assert.Equal(2, count(where => where.Interface.Like("*.IList*") & where.Type.NotLike("*Object*")));
           Assert.Equal(2, count(where => where.Type.Is<Item>() & where.Namespace.Like("JetBrains.dotMemoryUnit.Host.*") & where.Assembly == typeof(Item).Assembly));

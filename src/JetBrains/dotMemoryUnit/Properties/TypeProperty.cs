@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using JetBrains.dotMemoryUnit.Client.Interface;
 
 namespace JetBrains.dotMemoryUnit.Properties {
@@ -149,7 +150,8 @@ namespace JetBrains.dotMemoryUnit.Properties {
     }
 
     public static string GetGenericTypeDefinition(string typeName) {
-      return typeName.Substring(0, typeName.IndexOf(GenericDetailsSeparator, StringComparison.Ordinal));
+      // a type nested in a generic one keeps its own name: Dictionary`2+KeyCollection[[...]] is Dictionary+KeyCollection
+      return Regex.Replace(typeName.Split('[')[0], GenericDetailsSeparator + "[0-9]+", string.Empty);
     }
 
     #endregion
