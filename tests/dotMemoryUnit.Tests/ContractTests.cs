@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using JetBrains.dotMemoryUnit.Client;
 using JetBrains.dotMemoryUnit.Properties;
 using Xunit;
@@ -76,6 +77,10 @@ namespace JetBrains.dotMemoryUnit.Tests {
       var attribute = Serializer.Cast<DotMemoryUnitAttribute>(new DotMemoryUnitAttribute { WorkspaceNumberLimit = 3, Directory = "dir" });
       Assert.Equal(3, attribute.WorkspaceNumberLimit);
       Assert.Equal("dir", attribute.Directory);
+      var limits = Enumerable.Range(0, 1000).AsParallel().AsOrdered()
+                             .Select(limit => Serializer.Cast<DotMemoryUnitAttribute>(new DotMemoryUnitAttribute { WorkspaceNumberLimit = limit }))
+                             .Select(copy => copy.WorkspaceNumberLimit);
+      Assert.Equal(Enumerable.Range(0, 1000), limits);
 
       var info = Serializer.Call<MemoryInfo, TrafficInfo>(new MemoryInfo(100, 2),
         bytes => Serializer.Serialize(new TrafficInfo(Serializer.Deserialize<MemoryInfo>(bytes), new MemoryInfo(0, 0))));

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Reflection.Emit;
+using System.Threading;
+using System.Threading.Tasks;
 using JetBrains.dotMemoryUnit;
 using JetBrains.dotMemoryUnit.Controller;
 using JetBrains.dotMemoryUnit.Properties;
@@ -52,6 +55,33 @@ namespace JetBrains.dotMemoryUnit.Tests {
       });
       Assert.Equal(new[] { IgnoredLine, IgnoredLine }, lines);
       Assert.False(checkRun);
+    }
+
+    [Fact]
+    public void ChecksOfParallelTestsAreIgnoredWhenAllowed() {
+      var allowed = new CustomAttributeBuilder(typeof(DotMemoryUnitAttribute).GetConstructor(Type.EmptyTypes), new object[0],
+        new[] { typeof(DotMemoryUnitAttribute).GetProperty("FailIfRunWithoutSupport") }, new object[] { false });
+      var module = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("ParallelTests"), AssemblyBuilderAccess.Run)
+                            .DefineDynamicModule("ParallelTests");
+      var tests = new List<MethodInfo>();
+      for (var i = 0; i < 400; i++) {
+        var type = module.DefineType("Tests" + i, TypeAttributes.Public);
+        var test = type.DefineMethod("Test", MethodAttributes.Public | MethodAttributes.Static);
+        test.SetCustomAttribute(allowed);
+        var body = test.GetILGenerator();
+        body.Emit(OpCodes.Call, typeof(dotMemory).GetMethod("Check", Type.EmptyTypes));
+        body.Emit(OpCodes.Pop);
+        body.Emit(OpCodes.Ret);
+        tests.Add(type.CreateType().GetMethod("Test"));
+      }
+      var ignored = 0;
+      DotMemoryUnitTestOutput.SetOutputMethod(line => Interlocked.Increment(ref ignored));
+      try {
+        Parallel.ForEach(tests, test => test.Invoke(null, null));
+      } finally {
+        DotMemoryUnitTestOutput.SetOutputMethod(null);
+      }
+      Assert.Equal(tests.Count, ignored);
     }
 
     [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using JetBrains.dotMemoryUnit.Client;
 using JetBrains.dotMemoryUnit.Properties;
 
@@ -33,6 +34,8 @@ namespace JetBrains.dotMemoryUnit.Util {
       return default(TR);
     }
 
+    // the cache is shared by the checks of tests that run in parallel without dotMemory Unit
+    [MethodImpl(MethodImplOptions.Synchronized)]
     private static DotMemoryUnitAttribute[] GetAttributesChain(MethodBase method) {
       var reflectedType = method.ReflectedType;
       DotMemoryUnitAttribute assemblyLevelAttribute = null;

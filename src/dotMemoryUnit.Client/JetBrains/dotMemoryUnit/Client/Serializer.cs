@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 
 namespace JetBrains.dotMemoryUnit.Client {
@@ -21,12 +22,15 @@ namespace JetBrains.dotMemoryUnit.Client {
       Binder = new TypeVersionBinder()
     };
 
+    // one stream serves every call: one call at a time
+    [MethodImpl(MethodImplOptions.Synchronized)]
     public static byte[] Serialize<T>(T @object) {
       ourStream.SetLength(0);
       Instance.WriteObject(ourStream, @object);
       return ourStream.ToArray();
     }
 
+    [MethodImpl(MethodImplOptions.Synchronized)]
     public static T Deserialize<T>(byte[] data) {
       ourStream.SetLength(0);
       ourStream.Write(data, 0, data.Length);
@@ -34,6 +38,7 @@ namespace JetBrains.dotMemoryUnit.Client {
       return (T)(Instance.ReadObject(ourStream));
     }
 
+    [MethodImpl(MethodImplOptions.Synchronized)]
     public static T Cast<T>(object instance) {
       ourStream.SetLength(0);
       Instance.WriteObject(ourStream, instance);
