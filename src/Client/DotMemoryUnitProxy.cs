@@ -10,8 +10,8 @@ namespace JetBrains.dotMemoryUnit.Client
 {
   internal class DotMemoryUnitProxy
   {
-    public const string AssertIsActive = "AssertIsActive";
-    public const string CollectAllocationsMethodName = "CollectAllocations";
+    public const string AssertIsActiveMethodName = "AssertIsActive";
+    public const string CollectAllocationsPropertyName = "CollectAllocations";
     public const string TestStartMethodName = "TestStart";
     public const string TestEndMethodName = "TestEnd";
     public const string GetSnapshotMethodName = "GetSnapshot";
@@ -21,9 +21,9 @@ namespace JetBrains.dotMemoryUnit.Client
     public const string EvaluateObjectSetMethodName = "EvaluateObjectSet";
     public const string EvaluateTrafficMethodName = "EvaluateTraffic";
 
-    private static int ManagedThreadId = -1;
+    private static int ourTestThreadId = -1;
 
-    private static volatile int myIsInsideTest;
+    private static volatile int ourRunningTestCount;
 
     private static readonly DotMemoryUnitProxy ourInstance = Create();
 
@@ -36,7 +36,7 @@ namespace JetBrains.dotMemoryUnit.Client
     private readonly MethodInfo myGetSnapshot;
     private readonly MethodInfo mySaveWorkspace;
     private readonly MethodInfo mySetTestFailedOnMemoryAssert;
-    private readonly MethodInfo myEvaluate;
+    private readonly MethodInfo myEvaluateObjectSet;
     private readonly MethodInfo myEvaluateTraffic;
 
     private static DotMemoryUnitException InitializationIsFailedException;
@@ -79,16 +79,16 @@ namespace JetBrains.dotMemoryUnit.Client
 
       // Check for compatible API version. Should be the first invocation to protect API when
       //   API has been changed. Make sure that there is no changes in this method
-      myClient.Invoke(type.GetMethodChecked(AssertIsActive));
+      myClient.Invoke(type.GetMethodChecked(AssertIsActiveMethodName));
 
-      myCollectAllocations = type.GetPropertyChecked(CollectAllocationsMethodName);
+      myCollectAllocations = type.GetPropertyChecked(CollectAllocationsPropertyName);
       myTestStart = type.GetMethodChecked(TestStartMethodName, typeof(MethodBase));
       mySetTestFailed = type.GetMethodChecked(SetTestFailedMethodName);
       myTestEnd = type.GetMethodChecked(TestEndMethodName);
       myGetSnapshot = type.GetMethodChecked(GetSnapshotMethodName);
       mySaveWorkspace = type.GetMethodChecked(SaveWorkspaceMethodName, typeof(string));
       mySetTestFailedOnMemoryAssert = type.GetMethodChecked(SetTestFailedOnMemoryAssertMethodName);
-      myEvaluate = type.GetMethodChecked(EvaluateObjectSetMethodName, typeof(byte[]));
+      myEvaluateObjectSet = type.GetMethodChecked(EvaluateObjectSetMethodName, typeof(byte[]));
       myEvaluateTraffic = type.GetMethodChecked(EvaluateTrafficMethodName, typeof(byte[]));
       AppDomain.CurrentDomain.AssemblyResolve += TypeVersionBinder.ResolveAssemblyEventHandler;
     }
@@ -125,8 +125,8 @@ namespace JetBrains.dotMemoryUnit.Client
     {
       if (IsInsideTest)
         AssertSingleThread();
-      ManagedThreadId = Thread.CurrentThread.ManagedThreadId;
-      myIsInsideTest++;
+      ourTestThreadId = Thread.CurrentThread.ManagedThreadId;
+      ourRunningTestCount++;
       myClient.Invoke(myTestStart, testMethod);
     }
 
@@ -152,7 +152,7 @@ namespace JetBrains.dotMemoryUnit.Client
       }
       finally
       {
-        myIsInsideTest--;
+        ourRunningTestCount--;
       }
     }
 
@@ -175,7 +175,7 @@ namespace JetBrains.dotMemoryUnit.Client
     public static int GetSnapshot()
     {
       if (!IsEnabledSilent)
-        return -1;
+        return Snapshot.InvalidId;
       return Instance.GetSnapshotInternal();
     }
 
@@ -207,7 +207,7 @@ namespace JetBrains.dotMemoryUnit.Client
     {
       AssertIsInsideTest();
       return
-        Serializer.Call<Query[], MemoryInfo>(queryLine, bytes => myClient.Invoke<byte[]>(myEvaluate, bytes));
+        Serializer.Call<Query[], MemoryInfo>(queryLine, bytes => myClient.Invoke<byte[]>(myEvaluateObjectSet, bytes));
     }
 
     public static TrafficInfo EvaluateTraffic(Query[] queryLine)
@@ -234,13 +234,13 @@ namespace JetBrains.dotMemoryUnit.Client
 
     private static void AssertSingleThread()
     {
-      if (ManagedThreadId != -1 && ManagedThreadId != Thread.CurrentThread.ManagedThreadId)
+      if (ourTestThreadId != -1 && ourTestThreadId != Thread.CurrentThread.ManagedThreadId)
         throw new DotMemoryUnitException(Resources.ParallelRunning_Error);
     }
 
     private static bool IsInsideTest
     {
-      get { return myIsInsideTest > 0; }
+      get { return ourRunningTestCount > 0; }
     }
 
     private static void AssertIsInsideTest()
