@@ -106,7 +106,7 @@ namespace JetBrains.dotMemoryUnit
       {
         if (value.Length == 0)
         {
-          throw new ArgumentException(global::JetBrains.dotMemoryUnit.Properties.Resources.AssertTraffic_Attribute_EmptyNamespacesArray);
+          throw new ArgumentException(Resources.AssertTraffic_Attribute_EmptyNamespacesArray);
         }
 
         if (value.Any(string.IsNullOrEmpty))

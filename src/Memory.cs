@@ -30,6 +30,6 @@ namespace JetBrains.dotMemoryUnit
       Snapshot = snapshot;
     }
 
-    internal static MemoryCheckPoint Invalid = new MemoryCheckPoint(global::JetBrains.dotMemoryUnit.Kernel.Snapshot.Invalid);
+    internal static MemoryCheckPoint Invalid = new MemoryCheckPoint(Snapshot.Invalid);
   }
 }

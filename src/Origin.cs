@@ -1,4 +1,3 @@
-// ReSharper disable once CheckNamespace
 namespace JetBrains.dotMemoryUnit
 {
   public enum Origin

@@ -8,7 +8,7 @@ namespace JetBrains.dotMemoryUnit.Kernel
   {
     internal const int InvalidId = -1;
 
-    internal static readonly Snapshot Invalid = new Snapshot(-1);
+    internal static readonly Snapshot Invalid = new Snapshot(InvalidId);
 
     private readonly int myID;
 

@@ -33,9 +33,7 @@ namespace JetBrains.dotMemoryUnit.Kernel {
     /// <returns>Result of the comparison
     ///          null if there is no profiler or snapshots are invalid.</returns>
     public static SnapshotDifference GetDifference(Snapshot snapshot1, Snapshot snapshot2) {
-      const Int64 noComparison = -1;
-
-      if (snapshot1.Id != noComparison && snapshot1.Id == snapshot2.Id) {
+      if (snapshot1.Id != Snapshot.InvalidId && snapshot1.Id == snapshot2.Id) {
         throw new ArgumentException("You are trying to compare the snapshot with itself.");
       }
 
@@ -47,8 +45,7 @@ namespace JetBrains.dotMemoryUnit.Kernel {
     /// </summary>
     /// <returns>Traffic object; null if snapshots are not valid.</returns>
     public static Traffic GetTrafficBetween(Snapshot snapshot1, Snapshot snapshot2) {
-      const Int64 noComparison = -1;
-      if (snapshot1.Id != noComparison && snapshot1.Id == snapshot2.Id) {
+      if (snapshot1.Id != Snapshot.InvalidId && snapshot1.Id == snapshot2.Id) {
         throw new ArgumentException("You are trying to compare the snapshot with itself.");
       }
       return QueryBuilder.CreateTrafficQuery(snapshot1.Id, snapshot2.Id);

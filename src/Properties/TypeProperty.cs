@@ -31,7 +31,7 @@ namespace JetBrains.dotMemoryUnit.Properties
     protected override void AssertArguments(Type[] typeList)
     {
       if (typeList.Any(type => type.IsInterface || type.IsAbstract))
-        throw new ArgumentException(JetBrains.dotMemoryUnit.Properties.Resources.TypeProperty_NotTypeException);
+        throw new ArgumentException(Resources.TypeProperty_NotTypeException);
     }
 
     protected override ExpressionType OpenGenericExpressionType { get { return ExpressionType.OpenGenericType; } }

@@ -55,8 +55,7 @@ namespace JetBrains.dotMemoryUnit.Properties {
 
       Array.Sort(typeWildcard);
 
-      var expression = new QueryExpression(typeWildcard, operation, LikeExpressionType);
-      return expression;
+      return new QueryExpression(typeWildcard, operation, LikeExpressionType);
     }
 
     #endregion
@@ -128,7 +127,7 @@ namespace JetBrains.dotMemoryUnit.Properties {
     }
 
     private static string GetArrayTypeName(Type type) {
-      var brackets = new System.Collections.Generic.List<string>();
+      var brackets = new List<string>();
       while (type.IsArray) {
         StringBuilder sb = new StringBuilder();
         // Arrays can be multiple dimensions (ranks).

@@ -15,7 +15,6 @@ namespace JetBrains.dotMemoryUnit.Client.Interface
     private readonly ExpressionType myExpressionType;
 
     internal QueryExpression(object argument, Operation operation, ExpressionType expressionType)
-      : base()
     {
       myArgument = argument;
       myOperation = operation;
